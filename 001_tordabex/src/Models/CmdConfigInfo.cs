@@ -1,0 +1,12 @@
+namespace tordabex.Models
+{
+    /// <summary>
+    /// A file name paired with its configuration content.
+    /// </summary>
+    public class CmdConfigInfo
+    {
+        public string FileName { get; set; }
+
+        public string ConfigInfoData { get; set; }
+    }
+}
