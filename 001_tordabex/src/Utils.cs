@@ -176,12 +176,13 @@ namespace tordabex
         }
 
         /// <summary>
-        /// Formats the first up interface's 12-hex-digit address as "AA:BB:CC:DD:EE:FF". It throws
+        /// Formats the first up interface's 12-hex-digit address as "AA:BB:CC:DD:EE:FF", passing over
+        /// the loopback, whose all-zero address Linux reports as up. It throws
         /// when no interface qualifies or the address is shorter than 12 digits.
         /// </summary>
         public static string MacAddress()
         {
-            string teagetAddress = NetworkInterface.GetAllNetworkInterfaces().Where(nic => nic.OperationalStatus == OperationalStatus.Up && nic.GetPhysicalAddress().ToString().Length > 0)
+            string teagetAddress = NetworkInterface.GetAllNetworkInterfaces().Where(nic => nic.OperationalStatus == OperationalStatus.Up && nic.NetworkInterfaceType != NetworkInterfaceType.Loopback && nic.GetPhysicalAddress().ToString().Length > 0)
                                                                              .Select(nic => nic.GetPhysicalAddress().ToString()).FirstOrDefault();
             return teagetAddress.Substring(0, 2) + ":" + teagetAddress.Substring(2, 2) + ":" + teagetAddress.Substring(4, 2) + ":" + teagetAddress.Substring(6, 2) + ":" + teagetAddress.Substring(8, 2) + ":" + teagetAddress.Substring(10, 2);
         }

@@ -1,0 +1,102 @@
+// Stand-in for the SnmpSharpNet library (not served by NuGet here), written from its callers in
+// this repository only: SimpleSnmp Get, GetNext and Walk over SNMPv1, SnmpVersion, SnmpException
+// and IpAddress. Keys and values come back as text; a missing OID or no answer gives null.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using StandInLibraries;
+
+namespace SnmpSharpNet
+{
+    public enum SnmpVersion
+    {
+        Ver1 = 0
+    }
+
+    public class SnmpException : Exception
+    {
+        public SnmpException(string message) : base(message)
+        {
+        }
+    }
+
+    /// <summary>
+    /// An IP address value.
+    /// </summary>
+    public class IpAddress
+    {
+        private readonly IPAddress _address;
+
+        public IpAddress(IPAddress address)
+        {
+            _address = address;
+        }
+
+        public override string ToString()
+        {
+            return _address.ToString();
+        }
+    }
+
+    public class SimpleSnmp
+    {
+        private readonly IPEndPoint _peer;
+        private readonly string _community;
+        private readonly int _timeout;
+        private readonly int _retry;
+
+        public SimpleSnmp(string peerName, int peerPort, string community, int timeout, int retry)
+        {
+            if (IPAddress.TryParse(peerName, out var address))
+            {
+                _peer = new IPEndPoint(address, peerPort);
+            }
+            _community = community;
+            _timeout = timeout;
+            _retry = retry;
+        }
+
+        public bool Valid => _peer != null && !string.IsNullOrEmpty(_community);
+
+        public Dictionary<string, string> Get(SnmpVersion version, string[] oids)
+        {
+            return ToDictionary(SnmpV1.Request(_peer, _community, SnmpV1.GetRequest, oids, _timeout, _retry));
+        }
+
+        public Dictionary<string, string> GetNext(SnmpVersion version, string[] oids)
+        {
+            return ToDictionary(SnmpV1.Request(_peer, _community, SnmpV1.GetNextRequest, oids, _timeout, _retry));
+        }
+
+        /// <summary>
+        /// GETNEXT from the root until an answer leaves its subtree or the agent has no more.
+        /// Null when the first request gets no answer.
+        /// </summary>
+        public Dictionary<string, string> Walk(SnmpVersion version, string rootOid)
+        {
+            var result = new Dictionary<string, string>();
+            var oid = rootOid.Trim('.');
+            while (true)
+            {
+                var next = SnmpV1.Request(_peer, _community, SnmpV1.GetNextRequest, new[] { oid }, _timeout, _retry);
+                if (next == null || next.Count == 0)
+                {
+                    return result.Count == 0 && next == null ? null : result;
+                }
+                var varBind = next[0];
+                if (!varBind.Oid.StartsWith(rootOid.Trim('.') + ".") || result.ContainsKey(varBind.Oid))
+                {
+                    return result;
+                }
+                result.Add(varBind.Oid, varBind.Text());
+                oid = varBind.Oid;
+            }
+        }
+
+        private static Dictionary<string, string> ToDictionary(List<SnmpVarBind> varBinds)
+        {
+            return varBinds?.ToDictionary(v => v.Oid, v => v.Text());
+        }
+    }
+}
