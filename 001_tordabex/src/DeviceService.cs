@@ -28,7 +28,7 @@ namespace tordabex
         public const string GetLatestInstallerVersionUrl = "/getLatestInstallerVersion";
         
         #region Path Constants
-        private const string BaseUrl = "https://api2.collector.example/api/v3/iotdevicemonitoring";
+        private static readonly string BaseUrl = Environment.GetEnvironmentVariable("GALROTIX_COLLECTOR_URL") ?? "https://api2.collector.example/api/v3/iotdevicemonitoring";
 
         public const string GetRegisteredAccountPrintersUrl = "/getRegisteredAccountPrinters";
 

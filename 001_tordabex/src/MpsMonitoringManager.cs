@@ -316,6 +316,7 @@ namespace tordabex
         {
             // An empty list tells the server to clear this device's printers. Otherwise each
             // printer is stamped with the device serial before it is sent.
+            _mPrinters = MpsConfigurationManager.GetPrinterInfos();
             if (_mPrinters.Count == 0)
             {
                 await _deviceService.SyncClearedPrinters(_deviceClient?.DeviceInfo.SerialNo);
