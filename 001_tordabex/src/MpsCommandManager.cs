@@ -202,7 +202,6 @@ namespace tordabex
                 case CmdSetConfig:
                     {
                         await SetConfigurationInfo(cmd);
-                        await SendCmdResult(cmd, CmdStatusEnd, CmdResultOk);
 
                     }
                     break;
