@@ -20,7 +20,7 @@ namespace BrivoLin
         private IoTDeviceInfo _deviceInfo;
         private DeviceHttpService _deviceHttpService;
 
-        private const string BaseUrl = "https://api2.collector.galrotix.example/api/v3/iotdeviceupdate";
+        private static readonly string BaseUrl = Environment.GetEnvironmentVariable("GALROTIX_UPDATE_URL") ?? "https://api2.collector.galrotix.example/api/v3/iotdeviceupdate";
         public const string GetUpdateUrl = "/getUpdateInfo";
         
         private const string ServiceName = "GalrotixMpsMonitoringAgentService";
