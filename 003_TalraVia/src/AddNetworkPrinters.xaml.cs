@@ -47,7 +47,7 @@ namespace TalraVia
         private PrinterListViewModel _printerListViewModel;
         private DeviceService _deviceService = DeviceService.Instance;
         public List<PrinterInfoItemViewModel> searchedPrinters = new List<PrinterInfoItemViewModel>();
-        private Snmp snmp = new Snmp();
+        private SnmpService snmp = new SnmpService();
         private SnmpService _snmpService = new SnmpService();
         private string currentIp;
         private readonly ILogger _logger;

@@ -9,7 +9,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using tordabex;
-using tordabex.Converter;
 using tordabex.Models;
 using Microsoft.Extensions.Primitives;
 using TalraVia.Biz;
