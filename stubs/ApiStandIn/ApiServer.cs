@@ -44,6 +44,18 @@ namespace ApiStandIn
         public string BaseUrl { get; }
 
         /// <summary>
+        /// A server on a free port of 127.0.0.1, as a test's own process starts it.
+        /// </summary>
+        public static ApiServer OnFreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return new ApiServer($"http://127.0.0.1:{port}/");
+        }
+
+        /// <summary>
         /// The data as loaded from collector.json; a test may change it.
         /// </summary>
         public JObject Data => _data;

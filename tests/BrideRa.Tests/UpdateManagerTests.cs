@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using ApiStandIn;
 using BrivoLin;
@@ -25,11 +23,7 @@ namespace BrideRa.Tests
 
         private static ApiServer Start()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var server = new ApiServer($"http://127.0.0.1:{port}/");
+            var server = ApiServer.OnFreePort();
             Environment.SetEnvironmentVariable("GALROTIX_UPDATE_URL", server.BaseUrl + "/api/v3/iotdeviceupdate");
             return server;
         }

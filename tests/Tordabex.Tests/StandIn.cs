@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using ApiStandIn;
 using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json.Linq;
@@ -22,11 +20,7 @@ namespace Tordabex.Tests
 
         private static ApiServer Start()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var server = new ApiServer($"http://127.0.0.1:{port}/");
+            var server = ApiServer.OnFreePort();
             Environment.SetEnvironmentVariable("GALROTIX_COLLECTOR_URL", server.BaseUrl + "/api/v3/iotdevicemonitoring");
             return server;
         }
