@@ -22,21 +22,10 @@ namespace SnmpSharpNet
     }
 
     /// <summary>
-    /// An IP address value.
+    /// An IP address value; SnmpService only tests a walked value against this type.
     /// </summary>
     public class IpAddress
     {
-        private readonly IPAddress _address;
-
-        public IpAddress(IPAddress address)
-        {
-            _address = address;
-        }
-
-        public override string ToString()
-        {
-            return _address.ToString();
-        }
     }
 
     public class SimpleSnmp
