@@ -106,25 +106,11 @@ namespace Lextm.SharpSnmpLib.Messaging
         /// </summary>
         public static Task<int> WalkAsync(VersionCode version, IPEndPoint endpoint, OctetString community, ObjectIdentifier table, IList<Variable> list, WalkMode mode)
         {
-            return Task.Run(() =>
+            return Task.Run(() => SnmpV1.Walk(endpoint, community.ToString(), table.ToString(), Timeout, Retries, varBind =>
             {
-                var root = table.ToString();
-                var oid = root;
-                var count = 0;
-                while (true)
-                {
-                    var next = SnmpV1.Request(endpoint, community.ToString(), SnmpV1.GetNextRequest, new[] { oid }, Timeout, Retries);
-                    if (next == null || next.Count == 0 || !next[0].Oid.StartsWith(root + ".") || next[0].Oid == oid)
-                    {
-                        return count;
-                    }
-                    var varBind = next[0];
-                    ISnmpData data = varBind.Tag == 0x04 ? new OctetString(varBind.Value) : new SnmpValue(varBind.Text());
-                    list.Add(new Variable(new ObjectIdentifier(varBind.Oid), data));
-                    count++;
-                    oid = varBind.Oid;
-                }
-            });
+                ISnmpData data = varBind.Tag == 0x04 ? new OctetString(varBind.Value) : new SnmpValue(varBind.Text());
+                list.Add(new Variable(new ObjectIdentifier(varBind.Oid), data));
+            })?.Count ?? 0);
         }
     }
 }

@@ -58,29 +58,9 @@ namespace SnmpSharpNet
             return ToDictionary(SnmpV1.Request(_peer, _community, SnmpV1.GetNextRequest, oids, _timeout, _retry));
         }
 
-        /// <summary>
-        /// GETNEXT from the root until an answer leaves its subtree or the agent has no more.
-        /// Null when the first request gets no answer.
-        /// </summary>
         public Dictionary<string, string> Walk(SnmpVersion version, string rootOid)
         {
-            var result = new Dictionary<string, string>();
-            var oid = rootOid.Trim('.');
-            while (true)
-            {
-                var next = SnmpV1.Request(_peer, _community, SnmpV1.GetNextRequest, new[] { oid }, _timeout, _retry);
-                if (next == null || next.Count == 0)
-                {
-                    return result.Count == 0 && next == null ? null : result;
-                }
-                var varBind = next[0];
-                if (!varBind.Oid.StartsWith(rootOid.Trim('.') + ".") || result.ContainsKey(varBind.Oid))
-                {
-                    return result;
-                }
-                result.Add(varBind.Oid, varBind.Text());
-                oid = varBind.Oid;
-            }
+            return ToDictionary(SnmpV1.Walk(_peer, _community, rootOid, _timeout, _retry));
         }
 
         private static Dictionary<string, string> ToDictionary(List<SnmpVarBind> varBinds)
