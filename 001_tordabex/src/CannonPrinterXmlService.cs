@@ -63,8 +63,8 @@ namespace tordabex
                 if (loginHtml.Contains("SBID"))
                 {
                     // The offset 7 skips `value=` plus the opening quote. This reads the first
-                    // value= in the page.
-                    string sbid = loginHtml.Substring(loginHtml.IndexOf("value=", System.StringComparison.Ordinal) + 7).Split('\"')[0];
+                    // value= after "SBID".
+                    string sbid = loginHtml.Substring(loginHtml.IndexOf("value=", loginHtml.IndexOf("SBID", System.StringComparison.Ordinal), System.StringComparison.Ordinal) + 7).Split('\"')[0];
                     CookieContainer cookies = new CookieContainer();
 
                     respCookies.ForEach(c =>

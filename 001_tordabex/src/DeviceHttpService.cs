@@ -79,7 +79,7 @@ namespace tordabex
             {
                 return JsonConvert.DeserializeObject<T>(res.Body.Content.ToString());
             }
-            else if (res != null) // has error
+            else if (res != null && res.Header?.Status != "S") // has error
                 throw new Exception(res?.Header?.StatusMessage);
             else
                 return default(T);

@@ -96,14 +96,15 @@ namespace tordabex
                     using (var fs = File.Open(logFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
                         var content = new byte[1024];
-                        // The file is decoded in 1024-byte chunks, so a multi-byte character split
-                        // across a chunk boundary decodes as replacement characters.
-                        var temp = new UTF8Encoding(true);
+                        // The file is decoded in 1024-byte chunks; the decoder keeps the bytes of a
+                        // multi-byte character split across a chunk boundary for the next chunk.
+                        var temp = new UTF8Encoding(true).GetDecoder();
 
                         int readCount;
                         while ((readCount = fs.Read(content, 0, content.Length)) > 0)
                         {
-                            logContent += temp.GetString(content, 0, readCount);
+                            var chars = new char[temp.GetCharCount(content, 0, readCount)];
+                            logContent += new string(chars, 0, temp.GetChars(content, 0, readCount, chars, 0));
                         }
                     }
                     

@@ -76,7 +76,7 @@ namespace tordabex
         public async Task CollectAndSendMonitoringData(List<PrinterInfo>? registerPrinterInfos = null)
         {
             Logger?.LogInformation("CollectAndSendMonitoringData start....");
-            await MpsMonitoringServiceAsync();
+            await MpsMonitoringServiceAsync(registerPrinterInfos);
         }
 
         private async Task<List<MonitoringPrinterWithRules>> GetRegisteredPrintersWithRuleInfos()
@@ -223,7 +223,7 @@ namespace tordabex
             Logger?.LogInformation("Searching Printer:" + ipAddr + " ....");
             try
             {
-                Ping ping = new Ping();
+                using Ping ping = new Ping();
                 PingReply? pingReply = ping.Send(ipAddr, 500);
                 if (pingReply is { Status: IPStatus.Success })
                 {
@@ -233,7 +233,7 @@ namespace tordabex
                     {
                         Logger?.LogInformation("After Searched Printer:" + ipAddr + " ....");
 
-                        findPrinter.DeviceSerial = _deviceClient?.DeviceInfo.SerialNo;
+                        findPrinter.DeviceSerial = _deviceClient?.DeviceInfo.SerialNo ?? _loginInfo?.DeviceSerial;
 
                         // Up to 20 scan tasks add to this shared list at once, so the adds must be
                         // serialized.
@@ -319,13 +319,13 @@ namespace tordabex
             _mPrinters = MpsConfigurationManager.GetPrinterInfos();
             if (_mPrinters.Count == 0)
             {
-                await _deviceService.SyncClearedPrinters(_deviceClient?.DeviceInfo.SerialNo);
+                await _deviceService.SyncClearedPrinters(_deviceClient?.DeviceInfo.SerialNo ?? _loginInfo?.DeviceSerial);
             }
             else
             {
                 _mPrinters.ForEach(p =>
                 {
-                    p.DeviceSerial = _deviceClient?.DeviceInfo.SerialNo;
+                    p.DeviceSerial = _deviceClient?.DeviceInfo.SerialNo ?? _loginInfo?.DeviceSerial;
                 });
                 await _deviceService.SyncRegisteredPrinters(_mPrinters);
             }
@@ -525,7 +525,7 @@ namespace tordabex
         private async Task<int> SendOfflineStatusToServer(PrinterMonitoringDataRequest mr)
         {
             var ret = 0;
-            Ping ping = new Ping();
+            using Ping ping = new Ping();
             var pingReply = ping.Send(mr.IpAddress);
             if (pingReply.Status != IPStatus.Success)
             {
@@ -550,8 +550,9 @@ namespace tordabex
         }
 
         /// <summary>
-        /// Valid means at least one rule produced values. A printer with no values is set to
-        /// offline (10) unless it already failed with a collection error (11).
+        /// Valid means at least one rule produced values, or none did and the printer is set to
+        /// offline (10), which is sent as its offline status. A printer that already failed with a
+        /// collection error (11) and has no values is not valid.
         /// </summary>
         private bool IsValidateBeforeSendToServer(PrinterMonitoringDataRequest mr)
         {
@@ -571,6 +572,7 @@ namespace tordabex
             {
                 mr.Status = 10;
                 Logger?.LogInformation("Printer status offline: " + JsonConvert.SerializeObject(mr, LogJsonSettings));
+                return true;
             }
 
             return false;

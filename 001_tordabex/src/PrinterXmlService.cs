@@ -33,13 +33,13 @@ namespace tordabex
         }
 
         /// <summary>
-        /// The isAuth, authType, userId and password parameters are not passed on, so the request
-        /// is always sent with auth off and empty credentials.
+        /// With isAuth on and authType 1, the page is asked for with basic auth as userId and
+        /// password.
         /// </summary>
         public async Task<List<KeyValuePair<string, string>>> GetXmlValue(string url, string xmlPath, string xmlNamespaces, bool isAuth = false, int authType = 0,
             string userId = "", string password = "")
         {
-            var reponseXml = await _httpService.DoGet(url, false, 0, "", "");
+            var reponseXml = await _httpService.DoGet(url, isAuth, authType, userId, password);
 
             return GetXmlValuesPairs(reponseXml, xmlPath, xmlNamespaces);
         }

@@ -450,10 +450,8 @@ namespace tordabex
             {
                 return DecodeUtf8(hexString);
             }
-            // Because of the &&, only the pair where both the first token is not "FD" and the
-            // second is not "E8" goes to DecodeUtf8. For example, "FD 41" still takes the FD E8
-            // path.
-            if (array[0].Equals("FD") == false && array[1].Equals("E8") == false)
+            // Only a reply that starts with both "FD" and "E8" takes the FD E8 path.
+            if (array[0].Equals("FD") == false || array[1].Equals("E8") == false)
             {
                 return DecodeUtf8(hexString);
             }

@@ -121,7 +121,7 @@ namespace tordabex
                     {
                         ManufacturerName = vendor,
                         ModelName = modelName,
-                        SerialNo = Regex.Replace(serialNumber?.Trim(), @"[^a-zA-Z0-9\s]", ""),
+                        SerialNo = Regex.Replace(serialNumber?.Trim() ?? string.Empty, @"[^a-zA-Z0-9\s]", ""),
                         IpAddress = ipAddress,
                         MacAddress = macAddress
                     };

@@ -3,7 +3,7 @@
 // DeviceService (agent and desktop app) and UpdateManager (updater) call, worked out from those
 // callers and their models. Admin paths let a run or a test queue a command and read what was
 // received. Collector answers are wrapped as {"header":{"status":"S",...},"body":{"content":...}};
-// an empty body means "nothing found".
+// a null content means "nothing found".
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -193,13 +193,11 @@ namespace ApiStandIn
                 }
             }
 
-            var text = answer == null
-                ? string.Empty
-                : new JObject
-                {
-                    ["header"] = new JObject { ["status"] = "S", ["statusCode"] = "200", ["statusMessage"] = "OK" },
-                    ["body"] = new JObject { ["content"] = answer }
-                }.ToString();
+            var text = new JObject
+            {
+                ["header"] = new JObject { ["status"] = "S", ["statusCode"] = "200", ["statusMessage"] = "OK" },
+                ["body"] = new JObject { ["content"] = answer }
+            }.ToString();
             Write(context.Response, 200, "application/json", Encoding.UTF8.GetBytes(text));
         }
 
@@ -233,7 +231,7 @@ namespace ApiStandIn
         }
 
         /// <summary>
-        /// The answer's content for a collector path; null answers with an empty body.
+        /// The answer's content for a collector path; null when nothing is found.
         /// </summary>
         private JToken Collector(string name, JToken body)
         {

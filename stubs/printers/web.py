@@ -3,8 +3,9 @@
 folder on port 80 of its address. A PUT or POST stores its body, so a later GET shows it. With
 --canon-session the pages under /rui/ go through a Canon-style session: without the session
 cookie they answer with SES_ERR_URL, /rui/logon_manager.html gives the cookie and the SBID value,
-and a POST carrying both gives the page."""
-import os, secrets, sys, urllib.parse
+and a POST carrying both gives the page. A page asked for under /secure/ needs the printer's web
+login (admin / hp-admin) as basic auth."""
+import base64, os, secrets, sys, urllib.parse
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
 address, folder = sys.argv[1], sys.argv[2]
@@ -45,6 +46,10 @@ class Printer(BaseHTTPRequestHandler):
             sessions[token] = sbid
             return self.answer(200, f'<html><body><form method="post"><input type="hidden" name="SBID" value="{sbid}"/></form></body></html>',
                                'text/html', [('Set-Cookie', f'sessionid={token}; Path=/rui')])
+        if path.startswith('/secure/'):
+            if self.headers.get('Authorization') != 'Basic ' + base64.b64encode(b'admin:hp-admin').decode():
+                return self.answer(401, 'unauthorized', 'text/plain', [('WWW-Authenticate', 'Basic realm="printer"')])
+            path = path[len('/secure'):]
         if self.protected(path) and self.session() not in sessions:
             return self.answer(200, '<html><script>var SES_ERR_URL="/rui/logon_manager.html";</script></html>', 'text/html')
         body = self.page(path)

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -53,6 +54,11 @@ namespace Tordabex.Tests
             Assert.Equal(1, Count("/getDeviceSettings"));
             Assert.Equal(2, Count("/getCommands"));
             Assert.Equal(1, Count("/getRegisteredPrintersWithRuleInfos"));
+
+            // A list without a code falls back to that code's default minutes.
+            var partial = new MonitoringSettings { Intervals = new() { new MonitoringInterval { Code = 1, Interval = 5 } } };
+            Assert.True(partial.IsGetSettingsIntervalExceeded(DateTime.UtcNow.AddMinutes(-11)));
+            Assert.False(partial.IsCollectMonitoringDataIntervalExceeded(DateTime.UtcNow.AddMinutes(-9)));
         }
 
         [Fact]
@@ -69,6 +75,10 @@ namespace Tordabex.Tests
                 (searched[0].ManufacturerName, searched[0].ModelName, searched[0].SerialNo, searched[0].IpAddress, searched[0].MacAddress, searched[0].DeviceSerial));
             Assert.Equal(("Canon", "Canon MF644C", "3CX04711", TestNetwork.Canon, mac, StandIn.Box),
                 (searched[1].ManufacturerName, searched[1].ModelName, searched[1].SerialNo, searched[1].IpAddress, searched[1].MacAddress, searched[1].DeviceSerial));
+
+            // A manager built with the logger alone stamps the box's serial from the login info.
+            await new MpsMonitoringManager(NullLogger.Instance).ScanAndSyncToServer();
+            Assert.All(StandIn.Server.Received("/syncSearchedPrinter").Last().ToObject<PrinterInfo[]>(), p => Assert.Equal(StandIn.Box, p.DeviceSerial));
         }
 
         [Fact]
@@ -85,6 +95,9 @@ namespace Tordabex.Tests
             var synced = StandIn.Server.Received("/syncRegisteredPrinter").Single().ToObject<PrinterInfo[]>().Single();
             Assert.Equal(("PHBQK12345", StandIn.Box), (synced.SerialNo, synced.DeviceSerial));
             Assert.Equal("PHBQK12345", (await DeviceService.Instance.GetRegisteredPrintersByDevice(agent.DeviceInfo)).Single().SerialNo);
+
+            await new MpsMonitoringManager(NullLogger.Instance).SendRegList();
+            Assert.Equal(StandIn.Box, StandIn.Server.Received("/syncRegisteredPrinter").Last().ToObject<PrinterInfo[]>().Single().DeviceSerial);
         }
     }
 }

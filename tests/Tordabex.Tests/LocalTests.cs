@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using tordabex;
 using tordabex.Services;
 using Xunit;
@@ -24,7 +26,7 @@ namespace Tordabex.Tests
         }
 
         [Fact]
-        public void FindsAddressesOfThisBoxAndOfAPrinter()
+        public async Task FindsAddressesOfThisBoxAndOfAPrinter()
         {
             Assert.Equal(new[] { TestNetwork.Agent }, Utils.GetLocalIPs());
             var ownMac = TestNetwork.Run("cat /sys/class/net/veth-agent/address");
@@ -33,6 +35,12 @@ namespace Tordabex.Tests
             TestNetwork.Run($"ping -c 1 -W 1 {TestNetwork.Hp}");
             Assert.Equal(TestNetwork.PrinterMac, Utils.TryGetMacAddressOnLinux(TestNetwork.Hp), ignoreCase: true);
             Assert.Equal(string.Empty, Utils.TryGetMacAddressOnLinux("10.77.0.10; reboot"));
+
+            // A printer that does not answer the serial OID is still found, without a serial.
+            var service = StandIn.Reset();
+            StandIn.Server.Data["findRules"][0]["serialOid"] = new JArray("1.3.6.1.2.1.43.99.2.0");
+            var printer = await Utils.GetPrinter(new SnmpService(), service, TestNetwork.Hp);
+            Assert.Equal(("HP LaserJet Pro M404dn", ""), (printer.ModelName, printer.SerialNo));
         }
     }
 

@@ -48,10 +48,15 @@ namespace Tordabex.Tests
             var updated = StandIn.Server.Received("/updateCollectedTimes");
             Assert.Equal(new[] { "3CX04711", "PHBQK12345" }, updated.Select(d => (string)d["serialNo"]).OrderBy(s => s));
             Assert.All(updated, d => Assert.Empty(d["printerRuleResults"]));
+
+            // A given list is monitored in place of the registered printers.
+            await agent.MonitoringManager.CollectAndSendMonitoringData(new List<PrinterInfo> { new() { ManufacturerName = "HP", ModelName = "HP LaserJet Pro M404dn", SerialNo = "PHBQK12345", IpAddress = TestNetwork.Hp } });
+            var listed = StandIn.Server.Received("/sendMonitoringData").Skip(2).Concat(StandIn.Server.Received("/updateCollectedTimes").Skip(2));
+            Assert.Equal("PHBQK12345", (string)Assert.Single(listed)["serialNo"]);
         }
 
         [Fact]
-        public async Task APrinterWithoutDataFailsAndABrokenPageIsReported()
+        public async Task APrinterWithoutDataIsOfflineAndABrokenPageIsReported()
         {
             StandIn.Reset();
             StandIn.WriteLoginInfo();
@@ -59,9 +64,10 @@ namespace Tordabex.Tests
                 "{ 'vendor': 'HP', 'model': 'Unplugged', 'rules': [ { 'ptlId': 1100, 'ruleCd': 7, 'protocol': 1, 'method': 1, 'oid': '1.3.6.1.2.1.43.10.2.1.4.1.1' } ] }"));
             var manager = new MpsMonitoringManager(NullLogger.Instance);
 
-            // Nothing answers SNMP at the box's own address.
-            var failures = await manager.MpsMonitoringServiceAsync(new List<PrinterInfo> { new() { ManufacturerName = "HP", ModelName = "Unplugged", SerialNo = "GONE1", IpAddress = TestNetwork.Agent } });
-            Assert.Contains("Printer validation fail : Printer: GONE1", failures);
+            // The switched-off printer answers neither ping nor SNMP.
+            var failures = await manager.MpsMonitoringServiceAsync(new List<PrinterInfo> { new() { ManufacturerName = "HP", ModelName = "Unplugged", SerialNo = "GONE1", IpAddress = TestNetwork.SwitchedOff } });
+            Assert.Equal("", failures);
+            Assert.Equal("GONE1", (string)StandIn.Server.Received("/setOffPrinterStatus").Single()["serialNo"]);
             Assert.Empty(StandIn.Server.Received("/sendMonitoringData"));
 
             // The HP's usage page rule pointed at a page that is not XML.
@@ -79,6 +85,9 @@ namespace Tordabex.Tests
             var usage = await xml.GetXmlValue($"http://{TestNetwork.Hp}/DevMgmt/ProductUsageDyn.xml", "//pudyn:PrinterSubunit/dd:TotalImpressions",
                 "pudyn@http://www.hp.com/schemas/imaging/con/ledm/productusagedyn/2007/12/11, dd@http://www.hp.com/schemas/imaging/con/dictionaries/1.0/");
             Assert.Equal(new KeyValuePair<string, string>("0", "15234"), usage.Single());
+            var secured = await xml.GetXmlValue($"http://{TestNetwork.Hp}/secure/DevMgmt/ProductUsageDyn.xml", "//pudyn:PrinterSubunit/dd:TotalImpressions",
+                "pudyn@http://www.hp.com/schemas/imaging/con/ledm/productusagedyn/2007/12/11, dd@http://www.hp.com/schemas/imaging/con/dictionaries/1.0/", true, 1, "admin", "hp-admin");
+            Assert.Equal("15234", secured.Single().Value);
             Assert.Equal(new[] { "a", "b" }, xml.GetXmlValuesPairs("<r><i>a</i><i>b</i></r>", "//i", null).Select(p => p.Value));
             Assert.Equal("GET /DevMgmt/ProductUsageDyn.xml HTTP/1.1\r\nHOST: localhost\r\n\r\n", xml.GetHpDeviceUrl($"http://{TestNetwork.Hp}/DevMgmt/ProductUsageDyn.xml"));
 

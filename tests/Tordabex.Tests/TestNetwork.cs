@@ -14,6 +14,7 @@ namespace Tordabex.Tests
         public const string Hp = "10.77.0.10";
         public const string Canon = "10.77.0.11";
         public const string Agent = "10.77.0.1";
+        public const string SwitchedOff = "10.77.0.99";
 
         public static string Run(string command)
         {
