@@ -2,12 +2,13 @@
 // (002_BrideRa) when it is not built on Windows: Mono's own throws NotImplementedException on
 // Linux. It only keeps each service's status in this process; a service it has not seen yet is
 // running.
+using System;
 using System.Collections.Generic;
 using System.ServiceProcess;
 
 namespace BrivoLin
 {
-    public class ServiceController
+    public class ServiceController : IDisposable
     {
         private static readonly Dictionary<string, ServiceControllerStatus> Statuses = new Dictionary<string, ServiceControllerStatus>();
 
@@ -38,6 +39,13 @@ namespace BrivoLin
         /// Start and Stop take effect at once, so there is nothing to wait for.
         /// </summary>
         public void WaitForStatus(ServiceControllerStatus desiredStatus)
+        {
+        }
+
+        /// <summary>
+        /// There is no service manager handle to release.
+        /// </summary>
+        public void Dispose()
         {
         }
 

@@ -58,6 +58,21 @@ namespace BrideRa.Tests
             Assert.Equal("Canon MF644C\nHP LaserJet Pro M404dn\n", File.ReadAllText(Path.Combine(AgentFolder, "rules", "printer-models.txt")));
             Assert.False(Directory.Exists(Path.Combine(AgentFolder, "download")));
             Assert.Equal("3.0.1.0", MpsConfigurationManager.GetCurrentVersionInfo().Version);
+
+            // Versions compare by number: 3.0.10.0 is newer than 3.0.9.0.
+            var package = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "standin-packages", "3.0.10.0");
+            Directory.CreateDirectory(package);
+            File.WriteAllText(Path.Combine(package, "release-notes.txt"), "GalroTix monitoring agent 3.0.10.0\n");
+            try
+            {
+                File.WriteAllText(Path.Combine(Conf, "versions.json"), "{\"version\":\"3.0.9.0\",\"appType\":\"ZIP\",\"deviceType\":\"PS\"}");
+                await new UpdateManager(NullLogger.Instance).OnScheduledTimedEvent();
+                Assert.Equal("3.0.10.0", MpsConfigurationManager.GetCurrentVersionInfo().Version);
+            }
+            finally
+            {
+                Directory.Delete(package, true);
+            }
         }
 
         [Fact]
@@ -72,6 +87,17 @@ namespace BrideRa.Tests
             Assert.Equal("3.0.1.0", (string)Server.Received("/getUpdateInfo").Single()["version"]);
             Assert.Equal(current, File.ReadAllText(Path.Combine(Conf, "versions.json")));
             Assert.False(File.Exists(Path.Combine(AgentFolder, "release-notes.txt")));
+        }
+
+        [Fact]
+        public void ReadMaxLogFileKeepsACharacterSplitAcrossReads()
+        {
+            var logs = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "logs");
+            Directory.CreateDirectory(logs);
+            var text = new string('a', 1023) + "업데이트 완료";
+            File.WriteAllText(Path.Combine(logs, "updatelog-2026-12-14.log"), text);
+
+            Assert.Equal(text, MpsConfigurationManager.ReadMaxLogFile(logs, "updatelog-2026-12-14.log"));
         }
 
         [Fact]

@@ -101,13 +101,15 @@ namespace BrideRa
                     using (FileStream fs = File.Open(targetLogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
                         byte[] b = new byte[1024];
-                        UTF8Encoding temp = new UTF8Encoding(true);
+                        // The decoder keeps the bytes of a character split across two reads.
+                        Decoder temp = new UTF8Encoding(true).GetDecoder();
                         int readCount;
 
                         // The result stays null when the file is empty.
                         while ((readCount = fs.Read(b, 0, b.Length)) > 0)
                         {
-                            lines += temp.GetString(b, 0, readCount);
+                            char[] chars = new char[temp.GetCharCount(b, 0, readCount)];
+                            lines += new string(chars, 0, temp.GetChars(b, 0, readCount, chars, 0));
                         }
                     }
                     return lines;

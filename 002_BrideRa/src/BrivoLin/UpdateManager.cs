@@ -70,7 +70,7 @@ namespace BrivoLin
         {
             string baseDir = MpsConfigurationManager.GalrotixAgentBaseDirectory;
 
-            if (_currentVersion == null || string.Compare(_currentVersion.Version, updateVersionInfo.Version, StringComparison.Ordinal) < 0)
+            if (_currentVersion == null || new Version(_currentVersion.Version) < new Version(updateVersionInfo.Version))
             {
                 try
                 {
@@ -171,7 +171,7 @@ namespace BrivoLin
 
         public static void StartService(string serviceName)
         {
-            ServiceController serviceController = new ServiceController()
+            using ServiceController serviceController = new ServiceController()
             {
                 ServiceName = serviceName
             };
@@ -185,7 +185,7 @@ namespace BrivoLin
 
         private static void StopService(string serviceName)
         {
-            ServiceController serviceController = new ServiceController()
+            using ServiceController serviceController = new ServiceController()
             {
                 ServiceName = serviceName
             };
