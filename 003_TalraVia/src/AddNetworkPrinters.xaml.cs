@@ -182,6 +182,10 @@ namespace TalraVia
                                 // thread, so both are marshalled through the dispatcher.
                                 await Dispatcher.InvokeAsync(() =>
                                 {
+                                    // Once canceled, the scan adds nothing to the list that
+                                    // another button has cleared.
+                                    if (token.IsCancellationRequested)
+                                        return;
                                     lock (searchedPrinters)
                                     {
                                         searchedPrinters.Add(new PrinterInfoItemViewModel(printer));
@@ -226,7 +230,8 @@ namespace TalraVia
             _logger?.LogInformation("Start Scan....");
             try
             {
-                var localIPs = Utils.GetLocalIPs();
+                // Only the local IP chosen in the combo box is swept.
+                var localIPs = new List<string> { currentIp };
 
                 // 스캔할 모든 IP 먼저 리스트에 담기
                 var scanIps = new List<string>();
@@ -274,6 +279,7 @@ namespace TalraVia
 
                 // 모든 스캔 작업 완료 대기
                 await Task.WhenAll(scanTasks);
+                token.ThrowIfCancellationRequested();
 
                 await Dispatcher.InvokeAsync(() =>
                 {
@@ -283,6 +289,7 @@ namespace TalraVia
             catch (OperationCanceledException)
             {
                 _logger?.LogInformation("Scan operation was canceled.");
+                throw;
             }
             catch (Exception ex)
             {
@@ -294,7 +301,8 @@ namespace TalraVia
                 });
             }
             
-            // The shared list is returned whether the scan completed, was canceled or failed.
+            // The shared list is returned whether the scan completed or failed; a cancellation goes
+            // on to the caller.
             return searchedPrinters;
         }
 
@@ -368,7 +376,7 @@ namespace TalraVia
         /// </summary>
         public async Task<PrinterInfo> GetPrinterInfo(string ipAddress)
         {
-            Ping myPing = new Ping();
+            using Ping myPing = new Ping();
             PingReply reply = myPing.Send(ipAddress, 80);
             if (reply.Status != IPStatus.Success)
                 return null;
@@ -583,7 +591,7 @@ namespace TalraVia
             if (isBusy)
             {
                 _cancellationTokenSource.Cancel();
-                Thread.Sleep(500);
+                await Task.Delay(500);
             }
 
             searchedPrinters.Clear();
@@ -591,76 +599,86 @@ namespace TalraVia
             searchedPrinterListView.Items.Refresh();
 
             System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-
-            var loginInfo = AppGlobal.GetAppGlobal().LoginInfo;
-            var searchedPrinter = await _deviceService.GetRegisteredAccountPrinters(new IoTDeviceInfo()
+            try
             {
-                SerialNo = _printerListViewModel.AppGlobal.LoginInfo.DeviceSerial
-            });
-            if (searchedPrinter.Count == 0)
-            {
-                MessageBox.Show("등록된 프린터가 없습니다.");
-                System.Windows.Input.Mouse.OverrideCursor = null;
-                return;
-            }
-
-            // Ciss is 1 only when HasCiss is true. False and null both give 0.
-            var selectedPrinters = searchedPrinter.Select(prt => new PrinterInfo
-            {
-                ManufacturerName = prt.ManufactorName,
-                ModelName = prt.ModelName,
-                SerialNo = prt.SerialNo,
-                IpAddress = prt.IpAddress,
-                MacAddress = prt.MacAddress,
-                Status = prt.Status,
-                Ciss = prt.HasCiss == true ? 1 : 0
-            }).Distinct().ToList();
-
-            foreach (var distinctPrinter in selectedPrinters)
-            {
-                // Printers already shown with the same serial and IP are skipped.
-                if (searchedPrinters.Any(p => p.SerialNo == distinctPrinter.SerialNo
-                                              && p.IpAddress == distinctPrinter.IpAddress))
-                    continue;
-
-                // Each registered printer is probed live at its stored address. A match adds the
-                // live data. A reply that differs adds both the stored row and the live row with
-                // distinct statuses. No usable reply adds the stored data as "Disconnected" with
-                // an empty MAC.
-                var newPrinter = await GetPrinterInfo(distinctPrinter.IpAddress);
-                if (newPrinter != null)
+                var loginInfo = AppGlobal.GetAppGlobal().LoginInfo;
+                var searchedPrinter = await _deviceService.GetRegisteredAccountPrinters(new IoTDeviceInfo()
                 {
-                    // GetPrinterInfo always returns the IP it was given, so a mismatch here comes
-                    // from the serial.
-                    if (newPrinter.SerialNo == distinctPrinter.SerialNo
-                        && newPrinter.IpAddress == distinctPrinter.IpAddress)
+                    SerialNo = _printerListViewModel.AppGlobal.LoginInfo.DeviceSerial
+                });
+                if (searchedPrinter.Count == 0)
+                {
+                    MessageBox.Show("등록된 프린터가 없습니다.");
+                    System.Windows.Input.Mouse.OverrideCursor = null;
+                    return;
+                }
+
+                // Ciss is 1 only when HasCiss is true. False and null both give 0.
+                var selectedPrinters = searchedPrinter.Select(prt => new PrinterInfo
+                {
+                    ManufacturerName = prt.ManufactorName,
+                    ModelName = prt.ModelName,
+                    SerialNo = prt.SerialNo,
+                    IpAddress = prt.IpAddress,
+                    MacAddress = prt.MacAddress,
+                    Status = prt.Status,
+                    Ciss = prt.HasCiss == true ? 1 : 0
+                }).Distinct().ToList();
+
+                foreach (var distinctPrinter in selectedPrinters)
+                {
+                    // Printers already shown with the same serial and IP are skipped.
+                    if (searchedPrinters.Any(p => p.SerialNo == distinctPrinter.SerialNo
+                                                  && p.IpAddress == distinctPrinter.IpAddress))
+                        continue;
+
+                    // Each registered printer is probed live at its stored address. A match adds the
+                    // live data. A reply that differs adds both the stored row and the live row with
+                    // distinct statuses. No usable reply adds the stored data as "Disconnected" with
+                    // an empty MAC.
+                    var newPrinter = await GetPrinterInfo(distinctPrinter.IpAddress);
+                    if (newPrinter != null)
                     {
-                        searchedPrinters.Add(new PrinterInfoItemViewModel(newPrinter));
+                        // GetPrinterInfo always returns the IP it was given, so a mismatch here comes
+                        // from the serial.
+                        if (newPrinter.SerialNo == distinctPrinter.SerialNo
+                            && newPrinter.IpAddress == distinctPrinter.IpAddress)
+                        {
+                            searchedPrinters.Add(new PrinterInfoItemViewModel(newPrinter));
+                        }
+                        else
+                        {
+                            distinctPrinter.Status = "Different IP and Serial";
+                            searchedPrinters.Add(new PrinterInfoItemViewModel(distinctPrinter));
+
+                            newPrinter.Status = "New Printer";
+                            searchedPrinters.Add(new PrinterInfoItemViewModel(newPrinter));
+                        }
                     }
                     else
                     {
-                        distinctPrinter.Status = "Different IP and Serial";
-                        searchedPrinters.Add(new PrinterInfoItemViewModel(distinctPrinter));
-
-                        newPrinter.Status = "New Printer";
-                        searchedPrinters.Add(new PrinterInfoItemViewModel(newPrinter));
+                        searchedPrinters.Add(new PrinterInfoItemViewModel()
+                        {
+                            ManufacturerName = distinctPrinter.ManufacturerName,
+                            ModelName = distinctPrinter.ModelName,
+                            SerialNo = distinctPrinter.SerialNo,
+                            IpAddress = distinctPrinter.IpAddress,
+                            MacAddress = "",
+                            Status = "Disconnected"
+                        });
                     }
                 }
-                else
-                {
-                    searchedPrinters.Add(new PrinterInfoItemViewModel()
-                    {
-                        ManufacturerName = distinctPrinter.ManufacturerName,
-                        ModelName = distinctPrinter.ModelName,
-                        SerialNo = distinctPrinter.SerialNo,
-                        IpAddress = distinctPrinter.IpAddress,
-                        MacAddress = "",
-                        Status = "Disconnected"
-                    });
-                }
             }
-
-            System.Windows.Input.Mouse.OverrideCursor = null;
+            catch (Exception ex)
+            {
+                // An unusable stored address or a failed server call ends the listing here.
+                _logger?.LogError($"accountPrintersButton_Click: {ex.Message}");
+                MessageBox.Show(ex.Message, "GalroTix");
+            }
+            finally
+            {
+                System.Windows.Input.Mouse.OverrideCursor = null;
+            }
             searchedPrinterListView.Items.Refresh();
         }
 

@@ -54,10 +54,10 @@ namespace TalraVia
 			{
 				await _viewModel.GetRegisteredPrinters();
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
-				_logger.LogError($"_viewModel.GetRegisteredPrinters()");
-				MessageBox.Show("GetRegisteredPrinters()");
+				_logger.LogError($"_viewModel.GetRegisteredPrinters(): {ex.Message}");
+				MessageBox.Show($"GetRegisteredPrinters(): {ex.Message}");
 			}
 
 			// DataContext and the list source are set even when loading failed, so the window
@@ -97,30 +97,47 @@ namespace TalraVia
 			if (syncList.Count > 0)
 			{
 				Mouse.OverrideCursor = Cursors.Wait;
-				// The device serial from the header box is stamped on each printer before upload,
-				// since the sync call reads it from each item.
-				syncList.ForEach(printer => printer.DeviceSerial = serialTextBox.Text);
-				await PrinterUtils.MpsMonitoringServiceSync(syncList, _logger);
-				//v1.1.0 2020-06-09 AddedPrinterList.MpsSyncPrinterListButton 사용량 오류 수정
-				foreach (var p in syncList)
+				try
 				{
-					await GetMonitoringPrinter(p);
+					// The device serial from the header box is stamped on each printer before upload,
+					// since the sync call reads it from each item.
+					syncList.ForEach(printer => printer.DeviceSerial = serialTextBox.Text);
+					await PrinterUtils.MpsMonitoringServiceSync(syncList, _logger);
+					//v1.1.0 2020-06-09 AddedPrinterList.MpsSyncPrinterListButton 사용량 오류 수정
+					foreach (var p in syncList)
+					{
+						await GetMonitoringPrinter(p);
+					}
 				}
-				// Cursor is reset only on the normal path; an exception from the sync leaves the
-				// wait cursor in place.
-				Mouse.OverrideCursor = null;
+				catch (Exception ex)
+				{
+					_logger?.LogError($"syncPrinterListButton_Click: {ex.Message}");
+					MessageBox.Show(ex.Message, "GalroTix");
+				}
+				finally
+				{
+					// An exception from the sync or the usage lookup also resets the cursor.
+					Mouse.OverrideCursor = null;
+				}
 			}
 		}
 
-		private void getMonitoringPrinterButton_Click(object sender, RoutedEventArgs e)
+		private async void getMonitoringPrinterButton_Click(object sender, RoutedEventArgs e)
 		{
 			var items = addedPrinterListView.SelectedItems.Cast<PrinterInfo>().ToList();
             if(items.Count > 0)
 			{
 				PrinterInfo printerInfo = items[0];
 				printerInfo.DeviceSerial = serialTextBox.Text;
-				// Not awaited, so an error from this call is not observed here.
-				GetMonitoringPrinter(printerInfo);
+				try
+				{
+					await GetMonitoringPrinter(printerInfo);
+				}
+				catch (Exception ex)
+				{
+					_logger?.LogError($"GetMonitoringPrinter: {ex.Message}");
+					MessageBox.Show(ex.Message, "GalroTix");
+				}
 			}
 		}
 
