@@ -3,7 +3,8 @@
 # lo up) joined by a veth pair to galrotix-lan, where the two printer stand-ins answer at
 # 10.77.0.10 (HP) and 10.77.0.11 (Canon): Debian's snmpd on UDP 161 and web.py on TCP 80.
 # Behind galrotix-lan, galrotix-off holds 10.77.0.99, a printer that is switched off: it answers
-# no ping and refuses SNMP at once. `down` removes it all. Both are idempotent. Nothing here touches the machine's own network.
+# no ping and refuses SNMP at once. `down` removes it all. Both are idempotent. Nothing here
+# touches the machine's own network.
 set -u
 here=$(cd "$(dirname "$0")" && pwd)
 agent=galrotix-agent
