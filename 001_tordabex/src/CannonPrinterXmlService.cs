@@ -78,15 +78,14 @@ namespace tordabex
                     HttpClientHandler httpClientHandler = new HttpClientHandler();
                     httpClientHandler.CookieContainer = cookies;
 
-                    string url2 = url;
                     // When isSsl is set, the POST goes over https even if the caller passed an
                     // http URL.
-                    url2 = isSsl ? url2.Replace("http:", "https:") : url2;
-                    var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, url2);
-                    var nvc = new List<KeyValuePair<string, string>>() { new KeyValuePair<string, string>("SBID", sbid) };
-                    httpRequestMessage.Content = new FormUrlEncodedContent(nvc);
+                    string postUrl = isSsl ? url.Replace("http:", "https:") : url;
+                    var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, postUrl);
+                    var formData = new List<KeyValuePair<string, string>>() { new KeyValuePair<string, string>("SBID", sbid) };
+                    httpRequestMessage.Content = new FormUrlEncodedContent(formData);
 
-                    xml = await _deviceHttpService.DoPost(url2, httpClientHandler, httpRequestMessage);
+                    xml = await _deviceHttpService.DoPost(postUrl, httpClientHandler, httpRequestMessage);
                 }
             }
             // Without an SBID in the login page, the unauthenticated response is returned as it

@@ -59,7 +59,7 @@ namespace tordabex
             deviceInfo.TnDeviceId = null;
             if (deviceInfo.DeviceType == null)
             {
-                deviceInfo.DeviceType = "PS";
+                deviceInfo.DeviceType = Constants.Devicetype;
             }
 
             deviceInfo.SerialNo = loginInfo.DeviceSerial;
@@ -123,10 +123,10 @@ namespace tordabex
                 // Settings, scanning, commands and monitoring run only while UseYn is "Y".
                 if (_deviceInfo?.UseYn == "Y")
                 {
-                    // LOAD DEVIEC SETTINGS  T06  (JOB ID: D)
+                    // LOAD DEVICE SETTINGS
                     try
                     {
-                        if (IsIntervalExceeded(100))
+                        if (IsIntervalExceeded(IntervalConstants.SettingTimer))
                         {
                             DeviceClientRequest deviceClientRequest = new DeviceClientRequest
                             {
@@ -134,8 +134,7 @@ namespace tordabex
                                 TnDeviceId = _deviceInfo.TnDeviceId
                             };
                             LogDebugInformation("장치 설정 정보를 조회 : " + JsonConvert.SerializeObject(deviceClientRequest));
-                            var deviceSetting = await _deviceService.GetDeviceSettings(deviceClientRequest);
-                            DeviceSettings = deviceSetting;
+                            DeviceSettings = await _deviceService.GetDeviceSettings(deviceClientRequest);
                             LogDebugInformation("장치 설정 정보를 조회 결과: " + JsonConvert.SerializeObject(DeviceSettings));
                             // The timestamp is set only after a successful fetch, so a failure is
                             // retried on the next Run.
@@ -180,7 +179,7 @@ namespace tordabex
                         return;
                     }
 
-                    //T02: Receive command (JOB ID: E)
+                    // Receive command
                     try
                     {
                         if (IsIntervalExceeded(1))
@@ -189,8 +188,7 @@ namespace tordabex
                             if (MpsCommandManager == null)
                             {
                                 // Created on first use and reused afterwards.
-                                var mpsCommandManager = new MpsCommandManager(this);
-                                MpsCommandManager = mpsCommandManager;
+                                MpsCommandManager = new MpsCommandManager(this);
                             }
                             await MpsCommandManager.ProcessCommands();
                             LastEventTimeLog.LastDeviceCommandTime = DateTime.UtcNow;
@@ -202,7 +200,7 @@ namespace tordabex
                     }
 
                     //사용량 수집 및 전송
-                    if (IsIntervalExceeded(101)) //T05
+                    if (IsIntervalExceeded(IntervalConstants.MonitoringTimer))
                     {
                         LogDebugInformation("사용량 수집 및 전송");
                         // This step has no catch of its own. A failure is caught by the outer
@@ -235,21 +233,14 @@ namespace tordabex
                 case 1:
                     // Commands are also fetched on every Run during the first 48 hours after
                     // RegDateTime, compared in UTC.
-                    isInterval = (DeviceSettings == null || _deviceInfo.RegDateTime > (DateTime.UtcNow - TimeSpan.FromHours(48)))
-                        ? true
-                        : (DeviceSettings.MonitoringSettings.IsGetCommandIntervalExceeded(LastEventTimeLog.LastDeviceCommandTime)
-                        ? true
-                        : false);
+                    isInterval = DeviceSettings == null || _deviceInfo.RegDateTime > (DateTime.UtcNow - TimeSpan.FromHours(48))
+                        || DeviceSettings.MonitoringSettings.IsGetCommandIntervalExceeded(LastEventTimeLog.LastDeviceCommandTime);
                     break;
-                case 100:
-                    isInterval = (DeviceSettings == null || DeviceSettings.MonitoringSettings.IsGetSettingsIntervalExceeded(LastEventTimeLog.LastDeviceSettingTime) == true)
-                        ? true
-                        : false;
+                case IntervalConstants.SettingTimer:
+                    isInterval = DeviceSettings == null || DeviceSettings.MonitoringSettings.IsGetSettingsIntervalExceeded(LastEventTimeLog.LastDeviceSettingTime);
                     break;
-                case 101:
-                    isInterval = (DeviceSettings == null || DeviceSettings.MonitoringSettings.IsCollectMonitoringDataIntervalExceeded(LastEventTimeLog.LastMonitoringTime) == true)
-                        ? true
-                        : false;
+                case IntervalConstants.MonitoringTimer:
+                    isInterval = DeviceSettings == null || DeviceSettings.MonitoringSettings.IsCollectMonitoringDataIntervalExceeded(LastEventTimeLog.LastMonitoringTime);
                     break;
 
                 default:

@@ -157,16 +157,16 @@ namespace tordabex
             })
             {
                 ApplyDefaultHeaders(client);
-                ValidateSslCallback();
+                SetSecurityProtocols();
 
                 var uri = new Uri(url);
 
-                var xx = await client.GetAsync(uri);
-                xx.EnsureSuccessStatusCode();
+                var response = await client.GetAsync(uri);
+                response.EnsureSuccessStatusCode();
 
                 responseCookies.AddRange(cookieHandler.CookieContainer.GetCookies(uri).Cast<Cookie>());
 
-                return await xx.Content.ReadAsStringAsync();
+                return await response.Content.ReadAsStringAsync();
             }
         }
 
@@ -174,9 +174,9 @@ namespace tordabex
         {
             using (var client = new HttpClient(CreatePrinterHandler()))
             {
-                ValidateSslCallback();
+                SetSecurityProtocols();
 
-                   if(isAuth && authType == 1) //basic
+                   if(isAuth && authType == AuthenticationType.Basic)
                    {
                        var byteArray = System.Text.Encoding.ASCII.GetBytes($"{username}:{password}");
                        string svcCredentials = Convert.ToBase64String(byteArray);
@@ -204,7 +204,7 @@ namespace tordabex
         {
             using (var client = new HttpClient(CreatePrinterHandler()))
             {
-                ValidateSslCallback();
+                SetSecurityProtocols();
 
                 SetDefaultHeader(client);
 
@@ -222,7 +222,7 @@ namespace tordabex
         {
             using (var client = new HttpClient(CreatePrinterHandler()))
             {
-                ValidateSslCallback();
+                SetSecurityProtocols();
 
                 SetDefaultHeader(client);
 
@@ -257,7 +257,7 @@ namespace tordabex
             }
         }
         
-        private void ValidateSslCallback()
+        private void SetSecurityProtocols()
         {
             ServicePointManager.SecurityProtocol =
                 SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;

@@ -147,10 +147,9 @@ namespace tordabex
             _logger.LogInformation($"ProcessCommand:Start...\r\n");
             int type = cmd.Cmd;
             string printerSerial = cmd.PrinterSerialNo;
-            string cmdData = cmd.Data;
             string ipAddress = cmd.PrinterIp;
 
-            _logger.LogInformation($"ProcessCommand:CommandType:{type.ToString()}\r\n");
+            _logger.LogInformation($"ProcessCommand:CommandType:{type}\r\n");
             switch (type)
             {
                 case CmdGetMonitoringData3:

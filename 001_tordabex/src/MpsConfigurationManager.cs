@@ -36,8 +36,7 @@ namespace tordabex
 
         public static string GetLogFolder()
         {
-            var folderPath = $"{AppDomain.CurrentDomain.BaseDirectory}{Path.DirectorySeparatorChar}logs";
-            return folderPath;
+            return $"{AppDomain.CurrentDomain.BaseDirectory}{Path.DirectorySeparatorChar}logs";
         }
 
         /// <summary>
@@ -62,9 +61,7 @@ namespace tordabex
         public static string GetConfigInfo(string configFileName)
         {
             var fileFullPath = GetConfigFilePath(configFileName);
-            var configInfo = File.ReadAllText(fileFullPath);
-
-            return configInfo;
+            return File.ReadAllText(fileFullPath);
         }
 
         public static void SetConfigInfo(string configFileName, string jsonData)
@@ -86,7 +83,7 @@ namespace tordabex
                 var logFilePath = Directory.GetFiles(path)
                     .Where(f => f.Contains($"logs{Path.DirectorySeparatorChar}{startWithFileName}"))
                     .OrderByDescending(f => f)
-                    .OrderByDescending(f => f.Length).Select(f => f).FirstOrDefault();
+                    .OrderByDescending(f => f.Length).FirstOrDefault();
 
                 if (logFilePath != null)
                 {
@@ -95,16 +92,16 @@ namespace tordabex
                     // FileShare.ReadWrite lets this open a log the logger is still writing to.
                     using (var fs = File.Open(logFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
-                        var content = new byte[1024];
+                        var buffer = new byte[1024];
                         // The file is decoded in 1024-byte chunks; the decoder keeps the bytes of a
                         // multi-byte character split across a chunk boundary for the next chunk.
-                        var temp = new UTF8Encoding(true).GetDecoder();
+                        var decoder = new UTF8Encoding(true).GetDecoder();
 
                         int readCount;
-                        while ((readCount = fs.Read(content, 0, content.Length)) > 0)
+                        while ((readCount = fs.Read(buffer, 0, buffer.Length)) > 0)
                         {
-                            var chars = new char[temp.GetCharCount(content, 0, readCount)];
-                            logContent += new string(chars, 0, temp.GetChars(content, 0, readCount, chars, 0));
+                            var chars = new char[decoder.GetCharCount(buffer, 0, readCount)];
+                            logContent += new string(chars, 0, decoder.GetChars(buffer, 0, readCount, chars, 0));
                         }
                     }
                     
@@ -138,8 +135,7 @@ namespace tordabex
         {
             try
             {
-                LoginInfo loginInfo = JsonConvert.DeserializeObject<LoginInfo>(File.ReadAllText(Path.Combine(GetConfigurationFolder(), LoginInfoFileName)));
-                return loginInfo;
+                return JsonConvert.DeserializeObject<LoginInfo>(File.ReadAllText(Path.Combine(GetConfigurationFolder(), LoginInfoFileName)));
             }
             catch (Exception e)
             {
@@ -189,13 +185,11 @@ namespace tordabex
         {
             try
             {
-                var currentVersionInfo = JsonConvert.DeserializeObject<UpdateVersionInfo>(File.ReadAllText(Path.Combine(GetConfigurationFolder(), UpdateVersionInfoFileName)));
-                return currentVersionInfo;
+                return JsonConvert.DeserializeObject<UpdateVersionInfo>(File.ReadAllText(Path.Combine(GetConfigurationFolder(), UpdateVersionInfoFileName)));
             }
             catch (Exception e)
             {
-                var initializeValues = InitializeVersionInfos();
-                return initializeValues;
+                return InitializeVersionInfos();
             }
         }
         
@@ -213,16 +207,13 @@ namespace tordabex
             }
             catch (Exception e)
             {
-                return "3.0.0.9";
+                return Constants.Pgversion;
             }
         }
         
         public static UpdateVersionInfo InitializeVersionInfos()
         {
-            var deviceType = "PS";
-            var initValues = new UpdateVersionInfo() { AppType = "ZIP", AppName = "GalroTixMpsMonitoringAgentService", ServiceName = "GalroTixMpsMonitoringAgentService", DeviceType = deviceType, Version = "3.0.0.9" };
-
-            return initValues;
+            return new UpdateVersionInfo() { AppType = "ZIP", AppName = "GalroTixMpsMonitoringAgentService", ServiceName = "GalroTixMpsMonitoringAgentService", DeviceType = Constants.Devicetype, Version = Constants.Pgversion };
         }
     }
 }

@@ -108,7 +108,7 @@ namespace tordabex
             {
                 return new List<MonitoringPrinterInfo>();
             }
-            var printers = registeredPrinters.Select(sp =>
+            return registeredPrinters.Select(sp =>
                 new MonitoringPrinterInfo
                 {
                     ManufacturerName = sp.ManufacturerName,
@@ -118,7 +118,6 @@ namespace tordabex
                     PrinterRuleInfos = sp.RuleInfos,
                     PtlId = sp.RuleInfos?.FirstOrDefault()?.PtlId
                 }).ToList();
-            return printers;
         }
 
         /// <summary>
@@ -166,7 +165,6 @@ namespace tordabex
                     {
                         // The DeviceClient value wins over the login value.
                         var rentalCompanyId = _deviceClient?.DeviceInfo?.RentalcompanyId ?? _loginInfo.RentalCompanyId;
-                        var rentalCompanyInt = rentalCompanyId.ToString();
                         var printerRuleRequest = new PrinterRuleRequest
                         {
                             PrinterModelName = monitoringPrinterInfo.ModelName,
@@ -174,7 +172,7 @@ namespace tordabex
                             DeviceSerial = _deviceClient?.DeviceInfo.SerialNo ?? _loginInfo?.DeviceSerial,
                             IpAddress = monitoringPrinterInfo.IpAddress,
                             PrinterSerialNo = monitoringPrinterInfo.SerialNo,
-                            RentalcompanyId = rentalCompanyInt,
+                            RentalcompanyId = rentalCompanyId.ToString(),
                             RegDateTime = monitoringPrinterInfo.RegDateTime.ToString("yyyy-MM-dd HH:mm:ss")
                         };
                         Logger?.LogInformation("프린터 사용량 수집 규칙 조회 : " + JsonConvert.SerializeObject(printerRuleRequest));
@@ -268,9 +266,9 @@ namespace tordabex
             var ipAddrs = Utils.GetLocalIPs();
 
             List<string> ips = new List<string>();
-            foreach (var temp in ipAddrs)
+            foreach (var localIp in ipAddrs)
             {
-                var baseIp = temp.Substring(0, temp.LastIndexOf(".", StringComparison.Ordinal));
+                var baseIp = localIp.Substring(0, localIp.LastIndexOf(".", StringComparison.Ordinal));
                 for (int i = 1; i < 255; i++)
                 {
                     var currentIp = string.Format("{0}.{1}", baseIp, i);
@@ -383,7 +381,7 @@ namespace tordabex
                             }
                             catch (SocketException ex) when (ex.SocketErrorCode == SocketError.ConnectionRefused)
                             {
-                                monitoringData.Status = 10;
+                                monitoringData.Status = MonitoringPrinterStatus.Offline;
                             }
                             catch (Exception e)
                             {
@@ -391,7 +389,7 @@ namespace tordabex
                                 // Status 11 marks a collection error. Validation keeps it from
                                 // being turned into offline, and it stops the "collected time"
                                 // update below.
-                                monitoringData.Status = 11;
+                                monitoringData.Status = MonitoringPrinterStatus.ExceptionError;
                                 await SendMonitoringErrorToServer(monitoringData.SerialNo + ":" + e.Message,
                                     e.StackTrace, monitoringPrinter.SerialNo);
                             }
@@ -404,7 +402,7 @@ namespace tordabex
                                 // JSON differs from the last one sent. The check uses
                                 // ContainsValue over all IPs, so matching data stored for another
                                 // IP also counts as already sent.
-                                if (monitoringData.Status != 10)
+                                if (monitoringData.Status != MonitoringPrinterStatus.Offline)
                                 {
                                     if (!_prevMrs.ContainsKey(monitoringData.IpAddress))
                                     {
@@ -418,7 +416,7 @@ namespace tordabex
                                         await _deviceService.SendMonitoringDataToServer(monitoringData);
                                         _prevMrs[monitoringData.IpAddress] = JsonConvert.SerializeObject(monitoringData);
                                     }
-                                    else if (monitoringData.Status != 11)
+                                    else if (monitoringData.Status != MonitoringPrinterStatus.ExceptionError)
                                     {
                                         // Unchanged data: the results are cleared so that only the
                                         // collection time is updated on the server.
@@ -568,9 +566,9 @@ namespace tordabex
             }
 
             // Printer is offline(server policy, connection error)
-            if (mr.Status != 11)
+            if (mr.Status != MonitoringPrinterStatus.ExceptionError)
             {
-                mr.Status = 10;
+                mr.Status = MonitoringPrinterStatus.Offline;
                 Logger?.LogInformation("Printer status offline: " + JsonConvert.SerializeObject(mr, LogJsonSettings));
                 return true;
             }
@@ -591,15 +589,15 @@ namespace tordabex
                 monitoringData.PrinterRuleResults.ForEach(r =>
                 {
                     var ruleInfo = r.PrinterRuleInfo;
-                    if (ruleInfo.Protocol == 1) // SNMP
+                    if (ruleInfo.Protocol == RuleProtocol.P_SNMP)
                     {
                         List<KeyValuePair<string, string>>? data = null;
                         switch (ruleInfo.Method)
                         {
-                            case 1:
+                            case RuleMethod.SNMP_GET:
                                 // Rule 600 and "raw" rules keep the SNMP value as is. All other
                                 // GET rules have hex values turned into ASCII.
-                                if (ruleInfo.RuleCd == 600 || ruleInfo.BaseUrl == "raw")
+                                if (ruleInfo.RuleCd == MpsConstants.BROTHER_MAINTENANCE_INFO || ruleInfo.BaseUrl == "raw")
                                 {
                                     data = _snmpService.GetFromOids(monitoringData.IpAddress, new []{ruleInfo.Oid});
                                 }
@@ -609,7 +607,7 @@ namespace tordabex
                                         new[] { ruleInfo.Oid });
                                 }
                                 break;
-                            case 2:
+                            case RuleMethod.SNMP_GETNEXT:
                                 data = _snmpService.GetNextFromOids(monitoringData.IpAddress, new[] { ruleInfo.Oid });
                                 break;
                         }
@@ -617,7 +615,7 @@ namespace tordabex
                         // counts as no data.
                         r.Result = data?.ToDictionary(rr => rr.Key, rr =>  rr.Value);
                     }
-                    else if (ruleInfo.Protocol == 2) // Http
+                    else if (ruleInfo.Protocol == RuleProtocol.P_XML) // Http
                     {
                         // For PtlId 2710, each page is fetched once per pass and cached by URL.
                         // Many rules read different values from the same XML. GX models use https.

@@ -39,9 +39,9 @@ namespace tordabex
         public async Task<List<KeyValuePair<string, string>>> GetXmlValue(string url, string xmlPath, string xmlNamespaces, bool isAuth = false, int authType = 0,
             string userId = "", string password = "")
         {
-            var reponseXml = await _httpService.DoGet(url, isAuth, authType, userId, password);
+            var responseXml = await _httpService.DoGet(url, isAuth, authType, userId, password);
 
-            return GetXmlValuesPairs(reponseXml, xmlPath, xmlNamespaces);
+            return GetXmlValuesPairs(responseXml, xmlPath, xmlNamespaces);
         }
 
         public string GetHpDeviceUrl(string baseUrl)

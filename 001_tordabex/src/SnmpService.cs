@@ -97,13 +97,13 @@ namespace tordabex
         /// The integer keys are rule codes. They are copied into PrinterRuleInfo.RuleCd for each
         /// result.
         /// </summary>
-        public Dictionary<int, string> findOids = new Dictionary<int, string>() { { 3, "1.3.6.1.2.1.1.1.0" }, { 4, "1.3.6.1.2.1.43.8.2.1.14.1.1" } };
-        public Dictionary<int, string> CommonOids = new Dictionary<int, string>() { { 10, "1.3.6.1.2.1.43.10.2.1.2.1.1" }, { 20, "1.3.6.1.2.1.25.3.2.1.5.1" }, { 21, "1.3.6.1.2.1.25.3.5.1.1.1" }, { 22, "1.3.6.1.2.1.25.3.5.1.2.1" } };
+        public Dictionary<int, string> findOids = new Dictionary<int, string>() { { MpsConstants.SN_DESC, "1.3.6.1.2.1.1.1.0" }, { MpsConstants.SN_MANUFACTURER, "1.3.6.1.2.1.43.8.2.1.14.1.1" } };
+        public Dictionary<int, string> CommonOids = new Dictionary<int, string>() { { MpsConstants.SN_TECH, "1.3.6.1.2.1.43.10.2.1.2.1.1" }, { MpsConstants.SN_DEV_STAT, "1.3.6.1.2.1.25.3.2.1.5.1" }, { MpsConstants.SN_PRT_STAT, "1.3.6.1.2.1.25.3.5.1.1.1" }, { MpsConstants.SN_ERR_STAT, "1.3.6.1.2.1.25.3.5.1.2.1" } };
         /// <summary>
         /// These are table column OIDs without an instance suffix. They are read with repeated
         /// GetNext calls until the returned OID leaves the column.
         /// </summary>
-        public Dictionary<int, string> SupplyOids = new Dictionary<int, string>() { { 300, "1.3.6.1.2.1.43.12.1.1.4" }, { 280, "1.3.6.1.2.1.43.11.1.1.5" }, { 380, "1.3.6.1.2.1.43.11.1.1.6" }, { 220, "1.3.6.1.2.1.43.11.1.1.8" }, { 260, "1.3.6.1.2.1.43.11.1.1.9" } };
+        public Dictionary<int, string> SupplyOids = new Dictionary<int, string>() { { MpsConstants.SN_SUP_COLOR, "1.3.6.1.2.1.43.12.1.1.4" }, { MpsConstants.SN_SUP_TYPE, "1.3.6.1.2.1.43.11.1.1.5" }, { MpsConstants.SN_SUP_DESC, "1.3.6.1.2.1.43.11.1.1.6" }, { MpsConstants.SN_SUP_YIELD, "1.3.6.1.2.1.43.11.1.1.8" }, { MpsConstants.SN_SUP_LEVEL, "1.3.6.1.2.1.43.11.1.1.9" } };
         /// <summary>
         /// Key 0 is used only to check that the printer subtree answers at all. Key 1 is the column
         /// that is walked for alert rows.
@@ -312,7 +312,7 @@ namespace tordabex
                         PrinterRuleInfo = new PrinterRuleInfo()
                         {
                             RuleCd = oid.Key,
-                            Protocol = (int)CommunicationProtocol.SNMP
+                            Protocol = RuleProtocol.P_SNMP
                         },
                         Result = values?.ToDictionary(rr => rr.Key, rr => ConvertHexToAscii(rr.Value))
                     });
@@ -336,7 +336,7 @@ namespace tordabex
                     PrinterRuleInfo = new PrinterRuleInfo()
                     {
                         RuleCd = oid.Key,
-                        Protocol = (int)CommunicationProtocol.SNMP
+                        Protocol = RuleProtocol.P_SNMP
                     },
                     Result = nextResults.ToDictionary(rr => rr.Key, rr => ConvertHexToAscii(rr.Value))
                 });
@@ -370,35 +370,32 @@ namespace tordabex
 
             // Indexing uses key 0, not the first entry. If GetNext fails here, no alert rule is
             // reported at all.
-            var alertCheckResult = GetNextFromOids(ipAddress, new[] { ErrorOids[0].ToString() });
+            var alertCheckResult = GetNextFromOids(ipAddress, new[] { ErrorOids[0] });
             if (alertCheckResult != null && alertCheckResult.Any())
             {
                 var values = new List<KeyValuePair<string, string>>();
-                GetNextSnmpDataLoop(ipAddress, ErrorOids[1].ToString(), ErrorOids[1].ToString(), values);
-                var errorOid = new PrinterRuleResult()
+                GetNextSnmpDataLoop(ipAddress, ErrorOids[1], ErrorOids[1], values);
+                result.Add(new PrinterRuleResult()
                 {
                     PrinterRuleInfo = new PrinterRuleInfo()
                     {
-                        RuleCd = 100,
-                        Protocol = (int)CommunicationProtocol.SNMP
+                        RuleCd = MpsConstants.SN_ALERT,
+                        Protocol = RuleProtocol.P_SNMP
                     },
                     Result = values?.ToDictionary(rr => rr.Key, rr => ConvertHexToAscii(rr.Value))
-                };
-                result.Add(errorOid);
+                });
             }
             return result;
         }
 
         public string GetSysDesc(string ipAddress)
         {
-            string decodedResult = GetStringFromOid(ipAddress, "1.3.6.1.2.1.1.1.0");
-            return ConvertHexToAscii(decodedResult);
+            return ConvertHexToAscii(GetStringFromOid(ipAddress, "1.3.6.1.2.1.1.1.0"));
         }
 
         public string GetVendorName(string ipAddress)
         {
-            string decodedResult = GetStringFromOid(ipAddress, "1.3.6.1.2.1.1.5.0");
-            return ConvertHexToAscii(decodedResult);
+            return ConvertHexToAscii(GetStringFromOid(ipAddress, "1.3.6.1.2.1.1.5.0"));
         }
 
         /// <summary>
@@ -456,22 +453,21 @@ namespace tordabex
                 return DecodeUtf8(hexString);
             }
 
-            var sb = string.Empty;
+            var decoded = string.Empty;
             for (int i = 2; i < array.Length; i++)
             {
                 try
                 {
-                    string p = array[i];
-                    System.Convert.ToUInt64(p, 16);
-                    char gg = System.Convert.ToChar(System.Convert.ToInt64(p, 16));
-                    sb += gg.ToString();
+                    string token = array[i];
+                    System.Convert.ToUInt64(token, 16);
+                    decoded += System.Convert.ToChar(System.Convert.ToInt64(token, 16));
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex.Message);
                 }
             }
-            return DecodeUtf8(sb.ToString());
+            return DecodeUtf8(decoded);
         }
 
         private string DecodeUtf8(string str)
@@ -497,7 +493,7 @@ namespace tordabex
                 return null;
             }
             int index = 0;
-            var pByte = new byte[array.Length];
+            var bytes = new byte[array.Length];
             foreach (var s in array)
             {
                 if (s.Length != 2)
@@ -506,7 +502,7 @@ namespace tordabex
                 }
                 try
                 {
-                    pByte[index] = System.Convert.ToByte(s, 16);
+                    bytes[index] = System.Convert.ToByte(s, 16);
                     index++;
                 }
                 catch (Exception)
@@ -514,7 +510,7 @@ namespace tordabex
                     return null;
                 }
             }
-            return pByte;
+            return bytes;
         }
     }
 }

@@ -39,10 +39,10 @@ namespace tordabex
             {
                 return string.Empty;
             }
-            string ipAddress = "arp -a " + parsedIp;
+            string command = "arp -a " + parsedIp;
 
             var shell = new Shell.NET.Bash();
-            var result = shell.Command(ipAddress, true);
+            var result = shell.Command(command, true);
             var sb = new StringBuilder();
             // Colons are optional, so a run of 12 hex digits with no separators also matches.
             string macPattern = @"(([a-f0-9]{2}:?){6})";
@@ -182,9 +182,9 @@ namespace tordabex
         /// </summary>
         public static string MacAddress()
         {
-            string teagetAddress = NetworkInterface.GetAllNetworkInterfaces().Where(nic => nic.OperationalStatus == OperationalStatus.Up && nic.NetworkInterfaceType != NetworkInterfaceType.Loopback && nic.GetPhysicalAddress().ToString().Length > 0)
+            string physicalAddress = NetworkInterface.GetAllNetworkInterfaces().Where(nic => nic.OperationalStatus == OperationalStatus.Up && nic.NetworkInterfaceType != NetworkInterfaceType.Loopback && nic.GetPhysicalAddress().ToString().Length > 0)
                                                                              .Select(nic => nic.GetPhysicalAddress().ToString()).FirstOrDefault();
-            return teagetAddress.Substring(0, 2) + ":" + teagetAddress.Substring(2, 2) + ":" + teagetAddress.Substring(4, 2) + ":" + teagetAddress.Substring(6, 2) + ":" + teagetAddress.Substring(8, 2) + ":" + teagetAddress.Substring(10, 2);
+            return physicalAddress.Substring(0, 2) + ":" + physicalAddress.Substring(2, 2) + ":" + physicalAddress.Substring(4, 2) + ":" + physicalAddress.Substring(6, 2) + ":" + physicalAddress.Substring(8, 2) + ":" + physicalAddress.Substring(10, 2);
         }
     }
 }

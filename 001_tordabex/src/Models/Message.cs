@@ -41,7 +41,7 @@ namespace tordabex.Models
                 {
                     // Non-string objects become indented JSON. The value is serialized once, at
                     // the time of assignment, so later changes to the object are not reflected.
-                    string serializedData =
+                    _data =
                         JsonConvert.SerializeObject(value,
                             new JsonSerializerSettings
                             {
@@ -49,7 +49,6 @@ namespace tordabex.Models
                                 Formatting = Formatting.Indented
                             }
                         );
-                    _data = serializedData;
                 }
             }
         }

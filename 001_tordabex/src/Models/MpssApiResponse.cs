@@ -12,7 +12,7 @@ namespace tordabex.Models
 
         public bool IsGetSettingsIntervalExceeded(DateTime lastTime)
         {
-            var getSettingsMin = this.Intervals?.FirstOrDefault(i => i.Code == 100)?.Interval ?? 10;
+            var getSettingsMin = this.Intervals?.FirstOrDefault(i => i.Code == IntervalConstants.SettingTimer)?.Interval ?? IntervalConstants.DefaultIntervalGetSettings;
             var settingsTime = DateTime.UtcNow - TimeSpan.FromMinutes(getSettingsMin);
 
             return lastTime < settingsTime;
@@ -20,7 +20,7 @@ namespace tordabex.Models
 
         public bool IsGetCommandIntervalExceeded(DateTime lastTime)
         {
-            var getCommandMin = this.Intervals?.FirstOrDefault(i => i.Code == 1)?.Interval ?? 5;
+            var getCommandMin = this.Intervals?.FirstOrDefault(i => i.Code == 1)?.Interval ?? IntervalConstants.DefaultIntervalCmdGet;
             var commandTime = DateTime.UtcNow - TimeSpan.FromMinutes(getCommandMin);
 
             return lastTime < commandTime;
@@ -28,7 +28,7 @@ namespace tordabex.Models
 
         public bool IsCollectMonitoringDataIntervalExceeded(DateTime lastTime)
         {
-            var monitoringCollectionMin = this.Intervals?.FirstOrDefault(i => i.Code == 101)?.Interval ?? 10;
+            var monitoringCollectionMin = this.Intervals?.FirstOrDefault(i => i.Code == IntervalConstants.MonitoringTimer)?.Interval ?? IntervalConstants.DefaultIntervalMonitoring;
             var monitoringTime = DateTime.UtcNow - TimeSpan.FromMinutes(monitoringCollectionMin);
 
             return lastTime < monitoringTime;

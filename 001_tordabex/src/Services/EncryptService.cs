@@ -5,24 +5,24 @@ namespace tordabex.Services
 {
     public static class EncryptService
     {
-        private static string hash = "ENCRYPTION_KEY_PLACEHOLDER";
+        private static string keyText = "ENCRYPTION_KEY_PLACEHOLDER";
 
         public static string encrypt(string originalText)
         {
-            byte[] ss = UTF8Encoding.UTF8.GetBytes(originalText);
+            byte[] originalBytes = UTF8Encoding.UTF8.GetBytes(originalText);
             using (MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider())
             {
-                byte[] keyss = md5.ComputeHash(UTF8Encoding.UTF8.GetBytes(hash));
-                using (TripleDESCryptoServiceProvider tdsp = new TripleDESCryptoServiceProvider()
+                byte[] keyBytes = md5.ComputeHash(UTF8Encoding.UTF8.GetBytes(keyText));
+                using (TripleDESCryptoServiceProvider tripleDes = new TripleDESCryptoServiceProvider()
                 {
-                    Key = keyss,
+                    Key = keyBytes,
                     Mode = CipherMode.ECB,
                     Padding = PaddingMode.PKCS7
                 })
                 {
-                    ICryptoTransform ct = tdsp.CreateEncryptor();
+                    ICryptoTransform transform = tripleDes.CreateEncryptor();
 
-                    byte[] result = ct.TransformFinalBlock(ss, 0, ss.Length);
+                    byte[] result = transform.TransformFinalBlock(originalBytes, 0, originalBytes.Length);
                     return System.Convert.ToBase64String(result, 0, result.Length);
                 }
             }
@@ -31,20 +31,20 @@ namespace tordabex.Services
 
         public static string decrypt(string encryptedText)
         {
-            byte[] dd = System.Convert.FromBase64String(encryptedText);
+            byte[] encryptedBytes = System.Convert.FromBase64String(encryptedText);
             using (MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider())
             {
-                byte[] keyss = md5.ComputeHash(UTF8Encoding.UTF8.GetBytes(hash));
-                using (TripleDESCryptoServiceProvider tdsp = new TripleDESCryptoServiceProvider()
+                byte[] keyBytes = md5.ComputeHash(UTF8Encoding.UTF8.GetBytes(keyText));
+                using (TripleDESCryptoServiceProvider tripleDes = new TripleDESCryptoServiceProvider()
                 {
-                    Key = keyss,
+                    Key = keyBytes,
                     Mode = CipherMode.ECB,
                     Padding = PaddingMode.PKCS7
                 })
                 {
-                    ICryptoTransform ct = tdsp.CreateDecryptor();
+                    ICryptoTransform transform = tripleDes.CreateDecryptor();
 
-                    byte[] result = ct.TransformFinalBlock(dd, 0, dd.Length);
+                    byte[] result = transform.TransformFinalBlock(encryptedBytes, 0, encryptedBytes.Length);
                     return Encoding.UTF8.GetString(result);
                 }
             }
