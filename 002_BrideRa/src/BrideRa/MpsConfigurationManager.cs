@@ -100,16 +100,16 @@ namespace BrideRa
                     // for writing.
                     using (FileStream fs = File.Open(targetLogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
-                        byte[] b = new byte[1024];
+                        byte[] buffer = new byte[1024];
                         // The decoder keeps the bytes of a character split across two reads.
-                        Decoder temp = new UTF8Encoding(true).GetDecoder();
+                        Decoder decoder = new UTF8Encoding(true).GetDecoder();
                         int readCount;
 
                         // The result stays null when the file is empty.
-                        while ((readCount = fs.Read(b, 0, b.Length)) > 0)
+                        while ((readCount = fs.Read(buffer, 0, buffer.Length)) > 0)
                         {
-                            char[] chars = new char[temp.GetCharCount(b, 0, readCount)];
-                            lines += new string(chars, 0, temp.GetChars(b, 0, readCount, chars, 0));
+                            char[] chars = new char[decoder.GetCharCount(buffer, 0, readCount)];
+                            lines += new string(chars, 0, decoder.GetChars(buffer, 0, readCount, chars, 0));
                         }
                     }
                     return lines;
@@ -137,8 +137,7 @@ namespace BrideRa
         {
             try
             {
-                var deviceInfo = JsonConvert.DeserializeObject<IoTDeviceInfo>(File.ReadAllText(Path.Combine(GetConfigurationFolder(), DeviceInfoFileName)));
-                return deviceInfo;
+                return JsonConvert.DeserializeObject<IoTDeviceInfo>(File.ReadAllText(Path.Combine(GetConfigurationFolder(), DeviceInfoFileName)));
             }
             catch
             {
@@ -186,17 +185,14 @@ namespace BrideRa
         /// </summary>
         public static UpdateVersionInfo InitializeVersionInfo()
         {
-            string deviceType = "PS";
-            UpdateVersionInfo versions = new UpdateVersionInfo()
+            return new UpdateVersionInfo()
             {
                 AppType = "ZIP",
                 AppName = "GalroTixMpsMonitoringAgentService",
                 ServiceName = "GalroTixMpsMonitoringAgentService",
-                DeviceType = deviceType,
+                DeviceType = "PS",
                 Version = "3.0.0.8"
             };
-
-            return versions;
         }
 
         /// <summary>

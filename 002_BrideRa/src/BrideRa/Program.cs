@@ -26,8 +26,8 @@ namespace BrideRa
 
             logger?.LogInformation("This is a Galrotix Simple Service start log message.");
 
-            ServiceBase[] temp = new ServiceBase[] { new BrivoLin.BrivoLin(logger) };
-            ServiceBase.Run(temp);
+            ServiceBase[] servicesToRun = new ServiceBase[] { new BrivoLin.BrivoLin(logger) };
+            ServiceBase.Run(servicesToRun);
         }
 
         private static void ConfigureServices(IServiceCollection services)

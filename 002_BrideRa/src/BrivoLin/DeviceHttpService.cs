@@ -96,13 +96,13 @@ namespace BrivoLin
             HttpClientHandler handler = new HttpClientHandler();
             handler.CookieContainer = cookies;
             // url must be absolute, otherwise the Uri constructor throws UriFormatException.
-            Uri myUri = new Uri(url);
+            Uri uri = new Uri(url);
 
             using (var client = new HttpClient(handler))
             {
                 SetDefaultHeader(client);
 
-                client.BaseAddress = new Uri(myUri.Scheme + "://" + myUri.Authority);
+                client.BaseAddress = new Uri(uri.Scheme + "://" + uri.Authority);
 
                 // Must be set before the first request, since the handler rejects property changes
                 // after sending. Only certificates without policy errors pass. A null chain is
@@ -118,7 +118,7 @@ namespace BrivoLin
                     };
 
 
-                using (var response = await client.GetAsync(myUri.AbsolutePath))
+                using (var response = await client.GetAsync(uri.AbsolutePath))
                 {
                     try
                     {
@@ -127,7 +127,7 @@ namespace BrivoLin
 
                         // GetCookies returns only the cookies whose domain and path match this
                         // URI.
-                        responseCookies.AddRange(from Cookie cookie in handler.CookieContainer.GetCookies(myUri) select cookie);
+                        responseCookies.AddRange(from Cookie cookie in handler.CookieContainer.GetCookies(uri) select cookie);
                         return result;
                     }
                     catch (HttpRequestException ex)
