@@ -90,7 +90,7 @@ namespace TalraVia
 
         private void GetLocalIPs()
         {
-            PrinterUtils.GetLocalIPs().ForEach(ips => { localIPCombo.Items.Add(ips); });
+            PrinterUtils.GetLocalIPs().ForEach(ip => { localIPCombo.Items.Add(ip); });
         }
 
         private async void AutoSearchButton_Click(object sender, RoutedEventArgs e)
@@ -376,8 +376,8 @@ namespace TalraVia
         /// </summary>
         public async Task<PrinterInfo> GetPrinterInfo(string ipAddress)
         {
-            using Ping myPing = new Ping();
-            PingReply reply = myPing.Send(ipAddress, 80);
+            using Ping ping = new Ping();
+            PingReply reply = ping.Send(ipAddress, 80);
             if (reply.Status != IPStatus.Success)
                 return null;
 
@@ -562,7 +562,7 @@ namespace TalraVia
 
         private void ipAddressTextBox_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 e.Handled = true;
                 findByIpButton_Click(this, e);
@@ -601,7 +601,6 @@ namespace TalraVia
             System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             try
             {
-                var loginInfo = AppGlobal.GetAppGlobal().LoginInfo;
                 var searchedPrinter = await _deviceService.GetRegisteredAccountPrinters(new IoTDeviceInfo()
                 {
                     SerialNo = _printerListViewModel.AppGlobal.LoginInfo.DeviceSerial

@@ -151,7 +151,6 @@ namespace TalraVia
 				{
 					// Removal is matched by IP and serial pair rather than by reference, so every
 					// entry sharing both values with a selected row is deleted.
-					var exists = _appGlobal.PrinterInfos.ToList();
 					var removes = new List<PrinterInfo>();
 					foreach (var m in _appGlobal.PrinterInfos)
 					{
@@ -216,7 +215,7 @@ namespace TalraVia
 		private async void CheckBox_Changed(object sender, RoutedEventArgs e)
 		{
 			//v1.1.0 2020-06-09 AddedPrinterList.CheckBoxChanged Sync 오류수정
-			var r = await _deviceService.SyncRegisteredPrinters(_appGlobal.PrinterInfos.ToList());
+			await _deviceService.SyncRegisteredPrinters(_appGlobal.PrinterInfos.ToList());
 		}
 
 		private void isUseIBlock_Changed(object sender, RoutedEventArgs e)
