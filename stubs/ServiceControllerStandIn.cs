@@ -1,5 +1,5 @@
 // Stand-in for the Windows service control manager's ServiceController, compiled into the updater
-// (002_BrideRa) when it is not built on Windows: Mono's own throws NotImplementedException on
+// (BrideRa) when it is not built on Windows: Mono's own throws NotImplementedException on
 // Linux. It only keeps each service's status in this process; a service it has not seen yet is
 // running.
 using System;
