@@ -608,7 +608,6 @@ namespace TalraVia
                 if (searchedPrinter.Count == 0)
                 {
                     MessageBox.Show("등록된 프린터가 없습니다.");
-                    System.Windows.Input.Mouse.OverrideCursor = null;
                     return;
                 }
 
